@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Windows.Forms;
 
 namespace CustomActions
@@ -10,7 +11,7 @@ namespace CustomActions
         /// </summary>
         public string GetDateCultureIndependent
         {
-            get { return DateTime.Now.ToString("yyyyMMdd"); }
+            get { return DateTime.Now.ToString("yyyyMMdd", CultureInfo.InvariantCulture); }
         }
 
         public string GetDateTimeCultureIndependent
@@ -18,7 +19,7 @@ namespace CustomActions
             get
             {               
                 // Uses 24-hour "HH" so no AM/PM designator is needed.
-                return DateTime.Now.ToString("yyyy.MM.dd HH:mm"); 
+                return DateTime.Now.ToString("yyyy.MM.dd HH:mm", CultureInfo.InvariantCulture); 
             }
         }
     }

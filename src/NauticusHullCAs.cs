@@ -42,6 +42,7 @@ namespace CustomActions
 			// Turns on console output of caught errors in CheckMsExcelVersion during this manual
 			// run.
 			bDebug = true;
+			Console.WriteLine(CheckMsExcelVersion());
             Console.WriteLine(GaldalorLicManSetup.getListOfLicenseServers());
 			Console.WriteLine(GetLocalGroupAccountName("5"));
 			Console.WriteLine("excode: " + System.Environment.ExitCode);
@@ -57,15 +58,14 @@ namespace CustomActions
 
 			try
 			{
-				// The leading backslash is part of the subkey path passed to OpenSubKey.
-				myExcel = Registry.ClassesRoot.OpenSubKey(@"\Excel.Application\CurVer");
+				myExcel = Registry.ClassesRoot.OpenSubKey(@"Excel.Application\CurVer");
 				if (myExcel == null)
 				{
 					return "No MS Excel application found on this computer!\nA lot of this applications' features uses Excel.\nExcel should be installed before you run this setup.";
 				}
 				// The default value holds a ProgID such as "Excel.Application.16"; a missing value
-				// throws on ToString and the catch returns "".
-				myVersion = myExcel.GetValue("").ToString();
+				// gives null.
+				myVersion = myExcel.GetValue("")?.ToString();
 				if (myVersion == null)
                 {
 					return "No MS Excel application found on this computer!\nA lot of this applications' features uses Excel.\nExcel should be installed before you run this setup.";
