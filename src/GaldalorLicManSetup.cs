@@ -41,9 +41,9 @@ namespace CustomActions
                     MessageBox.Show("Unable to start GALDALOR License manager", MethodBase.GetCurrentMethod().Name);
                 }
             }
-            catch (Exception ben)
+            catch (Exception ex)
             {
-                MessageBox.Show(ben.Message, MethodBase.GetCurrentMethod().Name);
+                MessageBox.Show(ex.Message, MethodBase.GetCurrentMethod().Name);
             }
         }
 
@@ -95,9 +95,9 @@ namespace CustomActions
                 {
                     return "";
                 }
-                catch (Exception benjo)
+                catch (Exception ex)
                 {
-                    MessageBox.Show(benjo.Message, MethodBase.GetCurrentMethod().Name);
+                    MessageBox.Show(ex.Message, MethodBase.GetCurrentMethod().Name);
                     return "";
                 }
         }

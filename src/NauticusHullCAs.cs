@@ -81,11 +81,11 @@ namespace CustomActions
 					return "";
 				}
 			}
-			catch (Exception oje)
+			catch (Exception ex)
 			{				
 				if (bDebug)
 				{
-					Console.WriteLine(oje.Message);
+					Console.WriteLine(ex.Message);
 				}
 				return "";
 			}
@@ -153,11 +153,11 @@ namespace CustomActions
                     return "";
                 }
             }
-            catch (Exception ben)
+            catch (Exception ex)
             {
                 if (bShowMessages)
                 {
-                    MessageBox.Show(ben.Message, MethodBase.GetCurrentMethod().Name);
+                    MessageBox.Show(ex.Message, MethodBase.GetCurrentMethod().Name);
                 }
                 System.Environment.ExitCode = -1;
                 return "";
