@@ -22,15 +22,15 @@ namespace CustomActions
             {
                 // A null argument throws here and is reported through the catch below rather than
                 // to the caller.
-                string[] words2 = GALDALOR_LICENSE_MANAGER_INSTALLED.Split(';');
-                if (words2.Count() == 1)
+                string[] words = GALDALOR_LICENSE_MANAGER_INSTALLED.Split(';');
+                if (words.Count() == 1)
                 {
 
                     System.Diagnostics.ProcessStartInfo startInfo = new System.Diagnostics.ProcessStartInfo("msiexec.exe");
                     startInfo.WindowStyle = ProcessWindowStyle.Minimized;
                     // Embedded quotes are stripped so the path can be wrapped in exactly one pair
                     // of quotes; REMOTE_START=1 is passed as a public property to that package.
-                    startInfo.Arguments = "/i \"" + words2[0].Replace("\"", "") + "\" REMOTE_START=1";
+                    startInfo.Arguments = "/i \"" + words[0].Replace("\"", "") + "\" REMOTE_START=1";
                     Process myProcess = System.Diagnostics.Process.Start(startInfo);
                     // Blocks until the nested msiexec finishes, so the caller's install does not
                     // continue in parallel with it.
@@ -71,8 +71,8 @@ namespace CustomActions
                     }
                     else
                     {
-                        string[] words2 = value.ToString().Split(';');
-                        foreach (string word in words2)
+                        string[] words = value.ToString().Split(';');
+                        foreach (string word in words)
                         {
                             // The comparison trims and lowercases, but the kept entry is appended
                             // untrimmed.
