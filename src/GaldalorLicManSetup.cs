@@ -60,8 +60,6 @@ namespace CustomActions
 
                 try
                 {
-                    MethodBase cm = MethodBase.GetCurrentMethod();
-
                     // Registry.GetValue returns null when the key is missing and the default ""
                     // when only the value is missing; both end as "".
                     object value = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\MELVENIX\Applications\Flexlm", "GALDALOR_FLEXLM_LIC_HOSTNAMES", "");
