@@ -168,7 +168,7 @@ namespace CustomActions
         {            
             // Translate throws IdentityNotMappedException when the SID cannot be mapped;
             // GetLocalGroupName catches it.
-            return ((NTAccount)sid.Translate(typeof(NTAccount))).ToString();
+            return sid.Translate(typeof(NTAccount)).ToString();
         }
 	}
 }
